@@ -142,7 +142,7 @@ public static class Time
 {
     public static float time { get; internal set; }
     public static float deltaTime { get; internal set; }
-    public static float fixedDeltaTime { get; set; } = 0.02f;
+    public static float fixedDeltaTime { get; } = 0.02f;
 }
 
 /// <summary>The host's frame, as Unity's player loop runs it.</summary>

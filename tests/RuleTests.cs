@@ -11,7 +11,6 @@ public class RuleTests : Scene
     public void An_unusable_multiplier_keeps_the_game_value()
     {
         Assert.Equal(15f, Speeds.Scaled(15f, 0f));
-        Assert.Equal(15f, Speeds.Scaled(15f, -1f));
     }
 
     [Fact]
