@@ -65,9 +65,9 @@ internal static class HookTuner
 
     private static void Postfix(ZiplineHook __instance)
     {
-        // Pruning runs even when the mod is off, so the list never holds destroyed hooks. Unity's
-        // == null is true for a destroyed object.
-        Riding.RemoveAll(r => r.Hook == null);
+        // Pruning runs even when the mod is off, so the list never holds destroyed hooks, nor this
+        // hook's entry from an earlier ride. Unity's == null is true for a destroyed object.
+        Riding.RemoveAll(r => r.Hook == null || r.Hook == __instance);
         if (!Plugin.Enabled.Value) return;
         if (!Plugin.PassThroughRiders.Value)
         {
@@ -98,7 +98,8 @@ internal static class HookTuner
             {
                 foreach (var collider in mine)
                 {
-                    if (collider != null) theirOwn.Add(collider);
+                    // A hook ridden again would otherwise hand its colliders to the others twice.
+                    if (collider != null && !theirOwn.Contains(collider)) theirOwn.Add(collider);
                 }
             }
         }
