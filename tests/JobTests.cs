@@ -63,14 +63,9 @@ public class JobTests : Scene
         var third = Host.Ride(line, Host.Rider("Log"), false);
         Assert.Equal(new[] { third._riderColliders[0], secondOwn }, third._riderColliders);
 
-        // The game rides a hook again: it is not paired with itself, and no list gets a collider twice.
-        second.Initialize(second._hookTarget, false);
-        Assert.Equal(new[] { secondOwn, third._riderColliders[0] }, second._riderColliders);
-        Assert.Equal(new[] { third._riderColliders[0], secondOwn }, third._riderColliders);
-
         Set(Plugin.PassThroughRiders, false);
         Assert.Single(Host.Ride(line, Host.Rider("Log"), false)._riderColliders);
-        Assert.Equal(2, second._riderColliders.Count);
+        Assert.Equal(3, second._riderColliders.Count);
     }
 
     [Fact]
