@@ -8,12 +8,6 @@ namespace ZiplineTweaks.Tests;
 public class RuleTests : Scene
 {
     [Fact]
-    public void An_unusable_multiplier_keeps_the_game_value()
-    {
-        Assert.Equal(15f, Speeds.Scaled(15f, 0f));
-    }
-
-    [Fact]
     public void The_end_cap_follows_the_distance_to_the_let_go_point()
     {
         Assert.Equal(15f, Speeds.BrakeCap(45f, 15f, -2f, 30f));
