@@ -20,11 +20,11 @@ namespace ZiplineTweaks;
 /// (HookBrake). One press of use on a zipline sends every held item, one after
 /// another (StackSender), spaced so they don't knock each other off.
 /// </summary>
-[BepInPlugin("galteno.sotf.ziplinetweaks", "ZiplineTweaks", "0.1.6")]
+[BepInPlugin("galteno.sotf.ziplinetweaks", "ZiplineTweaks", Version)]
 public class Plugin : BasePlugin
 {
     /// <summary>
-    /// Kept equal to the version in the BepInPlugin attribute; only the load message reads it.
+    /// The version given to BepInEx in the BepInPlugin attribute, and shown in the load message.
     /// </summary>
     internal const string Version = "0.1.6";
 
