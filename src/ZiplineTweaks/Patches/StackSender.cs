@@ -131,10 +131,10 @@ internal static class StackSender
             }
 
         var spacing = Plugin.StackSpacing.Value > 0 ? Plugin.StackSpacing.Value : clear + model;
-        var rider = Plugin.Enabled.Value ? Speeds.Scaled(1f, Plugin.Acceleration.Value) : 1f;
+        var pullFactor = Plugin.Enabled.Value ? Speeds.Scaled(1f, Plugin.Acceleration.Value) : 1f;
         // On a client the pull factor never exceeds 1, so the delay is worked out from at most the
         // game's pull.
-        var pull = prefab._accelerationForce * Time.fixedDeltaTime * (BoltNetwork.isClient ? Math.Min(1f, rider) : rider);
+        var pull = prefab._accelerationForce * Time.fixedDeltaTime * (BoltNetwork.isClient ? Math.Min(1f, pullFactor) : pullFactor);
         var delay = Speeds.SendDelay(spacing, pull);
         ModLog.Trace($"Zipline stack: item {_itemId}, {held._heldCount} left, gap {spacing:0.00} m (game reach {clear:0.00} m + held model {model:0.00} m), pull {pull:0.00} m/s², {delay:0.00} s apart.");
         return delay;
